@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace IonApi
+{
+    public class IonApiResultArgs
+    {
+        private string m_XmlPayload;
+
+        private readonly Dictionary<string, string> m_ResponseDataElement = new Dictionary<string, string>();
+        
+        private XDocument m_XDocument;
+
+        public string ContentType { get; set; }
+
+        public string GetResponseDataElement(string name)
+        {
+            if (m_ResponseDataElement.TryGetValue(name, out var value))
+            {
+                return value;
+            }
+            return null;
+        }
+
+        public void SetResponseDataElement(string name, string value)
+        {
+            m_ResponseDataElement[name] = value;
+        }
+
+        public IonApiResponseState ResponseState
+        {
+            get
+            {
+                // Fail is the default, so a missing, unparsable or unknown stat attribute reads as
+                // failure.
+                var responseState = IonResponseState.Fail;
+                var errorCode = 0;
+
+                if (m_XDocument?.Element("ionrsp")?.Attribute("stat") != null)
+                {
+                    // Case-insensitive, so "ok" and "OK" both map to Ok.
+                    Enum.TryParse(m_XDocument.Element("ionrsp")?.Attribute("stat").Value, true, out responseState);
+                    if (responseState == IonResponseState.Fail)
+                    {
+                        // An error code is read only on failure; on success it stays 0.
+                        if (m_XDocument.Element("ionrsp")?.Element("err")?.Attribute("code") != null)
+                        {
+                            // A non-numeric code throws a FormatException here.
+                            errorCode = Convert.ToInt32(m_XDocument.Element("ionrsp")?.Element("err")?.Attribute("code").Value);
+                        }
+                    }
+                }
+                var responseStateItem = new IonApiResponseState()
+                {
+                    ErrorCode = errorCode,
+                    ResponseState = responseState
+                };
+                return responseStateItem;
+            }
+        }
+
+        public string XmlPayload
+        {
+            get { return m_XmlPayload; }
+            set
+            {
+                // Cleared first so a payload that fails to parse leaves no stale document behind.
+                m_XDocument = null;
+                m_XmlPayload = value;
+                if (value != null)
+                {
+                    try
+                    {
+                        m_XDocument = XDocument.Parse(value);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// First child of the first child of ionrsp; First throws if ionrsp has no descendants.
+        /// </summary>
+        public XElement XmlDataPayload => m_XDocument?.Element("ionrsp")?.Descendants()?.First()?.Descendants()?.First();
+
+        public byte[] DataPayload { get; set; }
+
+        public string Filename { get; set; }
+
+    }
+
+    public enum IonResponseState
+    {
+        Ok,
+        Fail
+    }
+
+    public class IonApiResponseState
+    {
+        public IonResponseState ResponseState { get; set; }
+        public int ErrorCode { get; set; }
+    }
+
+}

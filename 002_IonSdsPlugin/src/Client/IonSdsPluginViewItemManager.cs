@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using VideoOS.Platform;
+using VideoOS.Platform.Client;
+
+namespace IonSdsPlugin.Client
+{
+    /// <summary>
+    /// The view item manager is responsible for creating instances of your view item UI in Smart Client
+    /// </summary>
+    public class IonSdsPluginViewItemManager : ViewItemManager
+    {
+        private const string SomeIdPropertyKey = "SomeIdPropertyKey";
+
+        private Guid _someId;
+        private List<Item> _configItems;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void PropertiesLoaded()
+        {
+            // this function is called after all properties is loaded, and allows custom actions
+            string text = GetProperty(SomeIdPropertyKey);
+            // Loaded before SomeId is assigned, so that the setter can look up the name from these
+            // items.
+            _configItems = Configuration.Instance.GetItemConfigurations(IonSdsPluginDefinition.jbodDKSGu, null, IonSdsPluginDefinition.E32WwfB86);
+            // With no stored id or no config items, SomeId stays Guid.Empty and SomeName stays
+            // null. Malformed stored text makes the Guid constructor throw.
+            if (text != null && _configItems != null)
+            {
+                SomeId = new Guid(text);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override ViewItemWpfUserControl GenerateViewItemWpfUserControl()
+        {
+            return new IonSdsPluginViewItemWpfUserControl(this);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override PropertiesWpfUserControl GeneratePropertiesWpfUserControl()
+        {
+            return new IonSdsPluginPropertiesWpfUserControl(this);
+        }
+
+        public List<Item> ConfigItems
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => _configItems;
+        }
+
+        public Guid SomeId
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => _someId;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                _someId = value;
+                // Stored as text, so PropertiesLoaded can parse it back with new Guid.
+                SetProperty(SomeIdPropertyKey, _someId.ToString());
+
+                if (_configItems != null)
+                {
+                    foreach (Item item in _configItems)
+                    {
+                        // If nothing matches, SomeName keeps its previous value. If several items
+                        // match, the last one wins.
+                        if (item.FQID.ObjectId == _someId)
+                        {
+                            this.SomeName = item.Name;
+                        }
+                    }
+                }
+                // Saves on every assignment, including the one made while properties load.
+                SaveProperties();
+            }
+        }
+
+        /// <summary>
+        /// Never saved. It is only rebuilt when SomeId is set.
+        /// </summary>
+        public string SomeName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set;
+        }
+    }
+}
