@@ -40,8 +40,11 @@ namespace IonApi
 
                 if (m_XDocument?.Element("ionrsp")?.Attribute("stat") != null)
                 {
-                    // Case-insensitive, so "ok" and "OK" both map to Ok.
-                    Enum.TryParse(m_XDocument.Element("ionrsp")?.Attribute("stat").Value, true, out responseState);
+                    // Case-insensitive, so "ok" and "OK" both map to Ok. TryParse leaves Ok when it
+                    // fails, so an unparsable or unknown stat is set back to Fail.
+                    if (!Enum.TryParse(m_XDocument.Element("ionrsp")?.Attribute("stat").Value, true, out responseState)
+                        || !Enum.IsDefined(typeof(IonResponseState), responseState))
+                        responseState = IonResponseState.Fail;
                     if (responseState == IonResponseState.Fail)
                     {
                         // An error code is read only on failure; on success it stays 0.
