@@ -118,9 +118,10 @@ namespace IonSdsPlugin
 				_viewItemPlugins.Add(new IonSdsPluginViewItemPlugin());
 			}
 
-			if (EnvironmentManager.Instance.EnvironmentType == EnvironmentType.Service)
+			if (EnvironmentManager.Instance.EnvironmentType == EnvironmentType.Administration)
 			{
-				// The options dialog plugin is added only in the service environment.
+				// The options dialog plugin is added only in the Management Client, which shows it
+				// under Tools > Options.
 				_toolsOptionsDialogPlugins.Add(new IonSdsPluginToolsOptionDialogPlugin());
 			}
 

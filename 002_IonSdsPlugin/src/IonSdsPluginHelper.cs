@@ -88,9 +88,15 @@ namespace IonSdsPlugin
             String bridgeRtspPortString = IonSdsPluginHelper.GetInnerText(bridgeRtspPortNode, "");
 
             XmlNode currentModeNode = Configuration.Instance.GetOptionsConfiguration(IonSdsPluginDefinition.IonSdsPluginCurrentModePropertyId, isClient: false);
-            // ONVIF mode needs both the bridge address and the RTSP port. A missing node reads as
-            // an empty string, so one absent value falls back to imaging mode. The stored
-            // current-mode value does not affect the result.
+            String currentModeString = IonSdsPluginHelper.GetInnerText(currentModeNode, "");
+            // The stored current mode decides when it is one of the two modes.
+            if ((currentModeString == c_ImagingModeDef) || (currentModeString == c_OnvifModeDef))
+            {
+                return currentModeString;
+            }
+
+            // With no stored mode, ONVIF mode needs both the bridge address and the RTSP port. A
+            // missing node reads as an empty string, so one absent value falls back to imaging mode.
             if ((bridgeIPAddressString != "") && (bridgeRtspPortString != ""))
             {
                 // The ONVIF mode plugin options values are available

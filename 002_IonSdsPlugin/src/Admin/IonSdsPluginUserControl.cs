@@ -148,7 +148,7 @@ namespace IonSdsPlugin.Admin
         private void btnTestConnection_Click(object sender, EventArgs e)
         {
             IonApiClient client = new IonApiClient();
-            client.Protocol = this.Protocol == "HTTP" ? IonApiProtocol.Http : IonApiProtocol.Https;
+            client.Protocol = this.Protocol == "HTTP" ? IonApiProtocol.HTTP : IonApiProtocol.HTTPS;
 
             // CheckHostName accepts only a dotted IPv4 address here, so the Parse below cannot
             // fail on a host name or IPv6 text.
@@ -225,7 +225,7 @@ namespace IonSdsPlugin.Admin
                 try
                 {
                     IonApiClient client = new IonApiClient();
-                    client.Protocol = this.Protocol == "HTTP" ? IonApiProtocol.Http : IonApiProtocol.Https;
+                    client.Protocol = this.Protocol == "HTTP" ? IonApiProtocol.HTTP : IonApiProtocol.HTTPS;
                     // Unlike the test button, this path does no IPv4 check first. A stored value
                     // that Parse rejects throws and is handled by the catch below.
                     client.DeviceAddress = System.Net.IPAddress.Parse(this.IPAddress);
@@ -321,7 +321,7 @@ namespace IonSdsPlugin.Admin
                 this.labelStatus.ForeColor = Color.Gray;
 
                 IonApiCallStatus result = client.ParamList("*", 5000);
-                if (result == IonApiCallStatus.Success)
+                if (result == IonApiCallStatus.Completed)
                 {
                     switch (client["system.model"])
                     {
@@ -490,18 +490,18 @@ namespace IonSdsPlugin.Admin
                 // the device until SetParams, and SaveParams runs only if SetParams succeeded, so
                 // result holds the status of whichever call failed first.
                 IonApiCallStatus result = client.SetParams("*", 0);
-                if (result == IonApiCallStatus.Success)
+                if (result == IonApiCallStatus.Completed)
                 {
                     result = client.SaveParams(0);
                 }
 
-                if (result != IonApiCallStatus.Success)
+                if (result != IonApiCallStatus.Completed)
                 {
                     MessageBox.Show(String.Format("Unable to set device default configuration.  (Status = {0})",result), "ALTETIX");
                 }
                 // True only when both SetParams and SaveParams returned Success. Exceptions are
                 // reported by message box and also leave this false.
-                success = result == IonApiCallStatus.Success;
+                success = result == IonApiCallStatus.Completed;
             }
             catch
             {

@@ -415,7 +415,7 @@ namespace IonSdsPlugin.Client
                 var version = apiClient["system.firmwareversion"];
 
                 // Only supported versions will be added to the SDS comboBox.
-                if (apiCallStatus == IonApiCallStatus.IONAPI_CALL_SUCCESS && IonSdsPluginHelper.IsSupportedVersion(version))
+                if (apiCallStatus == IonApiCallStatus.Completed && IonSdsPluginHelper.IsSupportedVersion(version))
                 {
                     // The bound collection and the width field belong to the UI thread, so they
                     // are only changed through the dispatcher.
@@ -551,7 +551,7 @@ namespace IonSdsPlugin.Client
                 apiCallStatus = client.ParamList("*", 0);
 
                 // If the API call succeeds, we can carry out the configuration.
-                if (apiCallStatus == IonApiCallStatus.IONAPI_CALL_SUCCESS)
+                if (apiCallStatus == IonApiCallStatus.Completed)
                 {
                     // The view number on the station is the same as the display output number, so
                     // output 2 uses view_2.
@@ -667,7 +667,7 @@ namespace IonSdsPlugin.Client
                 }
 
                 // Unset waiting cursor once finished.
-                if (apiCallStatus != IonApiCallStatus.IONAPI_CALL_SUCCESS)
+                if (apiCallStatus != IonApiCallStatus.Completed)
                 {
                     Mouse.OverrideCursor = null;
                     MessageBox.Show($"{sds.Name} is unreachable.", "ALTETIX");

@@ -23,7 +23,7 @@ namespace IonSdsPlugin.Client
             string text = GetProperty(SomeIdPropertyKey);
             // Loaded before SomeId is assigned, so that the setter can look up the name from these
             // items.
-            _configItems = Configuration.Instance.GetItemConfigurations(IonSdsPluginDefinition.jbodDKSGu, null, IonSdsPluginDefinition.E32WwfB86);
+            _configItems = Configuration.Instance.GetItemConfigurations(IonSdsPluginDefinition.IonSdsPluginPluginId, null, IonSdsPluginDefinition.IonSdsPluginKind);
             // With no stored id or no config items, SomeId stays Guid.Empty and SomeName stays
             // null. Malformed stored text makes the Guid constructor throw.
             if (text != null && _configItems != null)
