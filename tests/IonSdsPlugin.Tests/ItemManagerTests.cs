@@ -126,19 +126,24 @@ namespace IonSdsPlugin.Tests
             var panel = new IonSdsPluginUserControl();
             var item = new Item(new FQID(Configuration.Instance.ServerFQID.ServerId, Guid.NewGuid(), IonSdsPluginDefinition.IonSdsPluginKind), "Gate");
             item.Properties["Username"] = "kept";
-            item.Properties["UseDefaultBridgeCred"] = "False";
+            item.Properties["UseDefaultImagingServerCred"] = "False";
             panel.FillWithDefaultValue(item);
             Assert.Equal("kept", item.Properties["Username"]);
             Assert.Equal("1", item.Properties["DisplayOutputCount"]);
-            Assert.Equal("True", item.Properties["UseDefaultImagingServerCred"]);
+            Assert.Equal("True", item.Properties["UseDefaultBridgeCred"]);
 
             panel.FillContent(item);
-            Assert.False(panel.UseDefaultBridgeCred);
-            Assert.True(panel.UseImagingServerCred);
+            Assert.True(panel.UseDefaultBridgeCred);
+            Assert.False(panel.UseImagingServerCred);
             var copy = new Item(item.FQID, "");
             panel.UpdateItem(copy);
             Assert.Equal(item.Properties.OrderBy((p) => p.Key), copy.Properties.OrderBy((p) => p.Key));
             Assert.Equal("Gate", copy.Name);
+
+            // Unchecking the default credentials unlocks the station's own user name.
+            Assert.True(PluginHost.Find<TextBox>(panel, "textImagingUsername").Enabled);
+            panel.UseImagingServerCred = true;
+            Assert.False(PluginHost.Find<TextBox>(panel, "textImagingUsername").Enabled);
         }
     }
 }
