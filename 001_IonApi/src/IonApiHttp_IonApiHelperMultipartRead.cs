@@ -31,10 +31,7 @@ namespace IonApi
 
             if (bytesRead <= 0)
             {
-                // The stream ended or failed.
-                if (m_KeepAliveTimer != null)
-                    m_KeepAliveTimer.Stop();
-                ReadPartResult?.Invoke(IonApiCallStatus.Error, null);
+                RaiseStreamError();
                 return;
             }
 
@@ -64,12 +61,18 @@ namespace IonApi
             catch
             {
                 if (!m_ShouldStop)
-                {
-                    if (m_KeepAliveTimer != null)
-                        m_KeepAliveTimer.Stop();
-                    ReadPartResult?.Invoke(IonApiCallStatus.Error, null);
-                }
+                    RaiseStreamError();
             }
+        }
+
+        /// <summary>
+        /// The stream ended or failed: no more parts come, and the keep-alive timer stops.
+        /// </summary>
+        private void RaiseStreamError()
+        {
+            if (m_KeepAliveTimer != null)
+                m_KeepAliveTimer.Stop();
+            ReadPartResult?.Invoke(IonApiCallStatus.Error, null);
         }
 
         /// <summary>
