@@ -1,11 +1,13 @@
 // Stand-in for the host's configuration service (VideoOS.Platform SDK of the video management
 // system). It keeps plug-in items, options and reserved licences in one XML file, whose path the
 // environment variable VIDEOOS_CONFIGURATION gives, so that two host processes share them. It is
-// not the host's management server.
+// not the host's management server. Once a receiver listens for ConfigurationChangedIndication, it
+// polls the file each second and sends that message when another process changed the items.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using VideoOS.Platform.Messaging;
@@ -72,6 +74,8 @@ namespace VideoOS.Platform
         public const string FileVariable = "VIDEOOS_CONFIGURATION";
 
         private static readonly object _fileLock = new object();
+        private static string _seenItems;
+        private static Timer _itemsWatch;
 
         public static Configuration Instance { get; } = new Configuration();
 
@@ -101,6 +105,40 @@ namespace VideoOS.Platform
                 XElement root = Load();
                 change(root);
                 root.Save(FilePath);
+                _seenItems = ItemsText(root);
+            }
+        }
+
+        private static string ItemsText(XElement root) => string.Concat(root.Elements("items").Elements());
+
+        /// <summary>
+        /// Starts polling the file for items that another process saved or deleted.
+        /// </summary>
+        internal static void WatchItems()
+        {
+            lock (_fileLock)
+            {
+                if (_itemsWatch != null)
+                    return;
+                _seenItems = ItemsText(Load());
+                _itemsWatch = new Timer((state) =>
+                {
+                    lock (_fileLock)
+                    {
+                        try
+                        {
+                            string items = ItemsText(Load());
+                            if (items == _seenItems)
+                                return;
+                            _seenItems = items;
+                        }
+                        catch (Exception e) when (e is IOException || e is XmlException)
+                        {
+                            return; // the other process is writing; read again at the next tick
+                        }
+                    }
+                    EnvironmentManager.Instance.SendMessage(new Message(MessageId.Server.ConfigurationChangedIndication, null));
+                }, null, 1000, 1000);
             }
         }
 

@@ -37,6 +37,8 @@ namespace VideoOS.Platform
             var registration = new KeyValuePair<MessageReceiver, MessageIdFilter>(receiver, filter);
             lock (_lock)
                 _receivers.Add(registration);
+            if (filter.MessageId == MessageId.Server.ConfigurationChangedIndication)
+                Configuration.WatchItems();
             return registration;
         }
 
