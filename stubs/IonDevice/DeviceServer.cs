@@ -210,7 +210,7 @@ namespace IonDevice
 
                     XElement reply = Execute(module, command, request, user, response);
                     if (reply != null)
-                        response.Set("text/xml; charset=utf-8", Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + reply.ToString(SaveOptions.DisableFormatting)));
+                        response.Set("text/xml; charset=utf-8", XmlBytes(reply));
                 }
             }
             catch (Exception ex)
@@ -235,6 +235,9 @@ namespace IonDevice
         /// </summary>
         private static XElement Ok(params object[] content) => new XElement("ionrsp", new XAttribute("stat", "ok"), content, string.Empty);
 
+        private static byte[] XmlBytes(XElement reply) =>
+            Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + reply.ToString(SaveOptions.DisableFormatting));
+
         private static XElement Fail(int code, string text) =>
             new XElement("ionrsp", new XAttribute("stat", "fail"), new XElement("err", new XAttribute("code", code), new XAttribute("text", text)));
 
@@ -252,9 +255,8 @@ namespace IonDevice
                     List<Parameter> changes = Parameters.Set(XElement.Parse(Encoding.UTF8.GetString(body)), out string error);
                     if (error != null)
                         return Fail(2, error);
-                    reply = Ok();
                     RaiseEvent(module, command, changes.Select((c) => new XElement("attribute", new XAttribute("name", c.FullName), c.Value)));
-                    return reply;
+                    return Ok();
 
                 case "saveparams":
                     Parameters.Save();
@@ -572,7 +574,7 @@ namespace IonDevice
 
         private static void WritePart(Stream stream, XElement reply)
         {
-            byte[] xml = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + reply.ToString(SaveOptions.DisableFormatting));
+            byte[] xml = XmlBytes(reply);
             byte[] header = Encoding.ASCII.GetBytes($"--{c_EventBoundary}\r\nContent-Type: text/xml\r\nContent-Length: {xml.Length}\r\n\r\n");
             byte[] part = header.Concat(xml).Concat(Encoding.ASCII.GetBytes("\r\n")).ToArray();
             stream.Write(part, 0, part.Length);

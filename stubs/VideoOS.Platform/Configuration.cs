@@ -185,13 +185,14 @@ namespace VideoOS.Platform
             return new List<Item> { folder };
         }
 
+        private static void RemoveItem(XElement root, Guid id) => Section(root, "items").Elements("item").Where((i) => (Guid)i.Attribute("id") == id).Remove();
+
         public void SaveItemConfiguration(Guid pluginId, Item item)
         {
             Change((root) =>
             {
-                XElement items = Section(root, "items");
-                items.Elements("item").Where((i) => (Guid)i.Attribute("id") == item.FQID.ObjectId).Remove();
-                items.Add(new XElement("item",
+                RemoveItem(root, item.FQID.ObjectId);
+                Section(root, "items").Add(new XElement("item",
                     new XAttribute("plugin", pluginId), new XAttribute("kind", item.FQID.Kind), new XAttribute("id", item.FQID.ObjectId), new XAttribute("name", item.Name ?? ""),
                     item.Properties.Select((p) => new XElement("property", new XAttribute("key", p.Key), new XAttribute("value", p.Value ?? "")))));
             });
@@ -200,7 +201,7 @@ namespace VideoOS.Platform
 
         public void DeleteItemConfiguration(Guid pluginId, Item item)
         {
-            Change((root) => Section(root, "items").Elements("item").Where((i) => (Guid)i.Attribute("id") == item.FQID.ObjectId).Remove());
+            Change((root) => RemoveItem(root, item.FQID.ObjectId));
             EnvironmentManager.Instance.SendMessage(new Message(MessageId.Server.ConfigurationChangedIndication, item.FQID));
         }
 
