@@ -68,7 +68,6 @@ namespace IonApi
       this.Password = DEFAULT_PASSWORD;
       this.Passphrase = DEFAULT_PASSKEY;
       this.Timeout = DEFAULT_TIMEOUT;
-      Init();
     }
 
     public IonApiClient(IonApiProtocol protocol, System.Net.IPAddress deviceAddress, ushort devicePort, string username, string password, string passphrase, int timeout)
@@ -80,12 +79,6 @@ namespace IonApi
       this.Password = password;
       this.Passphrase = passphrase;
       this.Timeout = timeout;
-      Init();
-    }
-    private static void Init()
-    {
-        if ( System.Net.ServicePointManager.ServerCertificateValidationCallback == null ) 
-          System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => {return true; };
     }
     #region IIonApiConfiguration Members
     public IonApiProtocol Protocol { get; set; }
@@ -101,7 +94,7 @@ namespace IonApi
       get
       {
         // if the variables that we need are not set at all, the client is not ready
-        if (this.DeviceAddress == System.Net.IPAddress.Any || this.DeviceAddress == System.Net.IPAddress.None
+        if (System.Net.IPAddress.Any.Equals(this.DeviceAddress) || System.Net.IPAddress.None.Equals(this.DeviceAddress)
             || this.DevicePort == 0 || string.IsNullOrWhiteSpace(this.Username) || string.IsNullOrWhiteSpace(this.Password))
         {
           return false;
@@ -148,7 +141,7 @@ namespace IonApi
     }
     public List<string> AttributePossibleValues(string name)
     {
-      if (this.m_IonAttributes.ContainsKey(name))
+      if (this.m_IonAttributes.ContainsKey(name) && this.m_IonAttributes[name].PossibleVals != null)
       {
         string sep = ",";
         if (!string.IsNullOrEmpty(this.m_IonAttributes[name].PossibleValSeparator))
@@ -171,7 +164,8 @@ namespace IonApi
         FromServer = false
       };
 
-      m_IonAttributes[attribute.Name] = attribute;
+      lock (this.m_LockObject)
+        m_IonAttributes[attribute.Name] = attribute;
     }
     #endregion
 
@@ -230,10 +224,10 @@ namespace IonApi
 
         using ( var httpResponse = (HttpWebResponse)httpRequest.GetResponse() )
         {
+          resultArgs = new IonApiResultArgs();
           if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
           {
             result = IonApiCallStatus.Completed;
-            resultArgs = new IonApiResultArgs();
           }
           else
             result = IonApiCallStatus.Error;
@@ -254,7 +248,7 @@ namespace IonApi
             {
               using (BinaryReader reader = new BinaryReader(responseStream))
               {
-                byte[] resultPayloadBytes = reader.ReadBytes((int)httpResponse.ContentLength);
+                byte[] resultPayloadBytes = httpResponse.ContentLength >= 0 ? reader.ReadBytes((int)httpResponse.ContentLength) : ReadToEnd(responseStream);
                 resultArgs.DataPayload = resultPayloadBytes;
               }
             }
@@ -296,9 +290,11 @@ namespace IonApi
             continue;
           }
 
+          httpResponse.Dispose();
           return IonApiCallStatus.Unauthorized;
         }
 
+        httpResponse?.Dispose();
         switch (webEx.Status)
         {
           case WebExceptionStatus.ConnectFailure:
@@ -403,7 +399,7 @@ namespace IonApi
             {
               using (BinaryReader reader = new BinaryReader(responseStream))
               {
-                byte[] resultPayloadBytes = reader.ReadBytes((int)context.Response.ContentLength);
+                byte[] resultPayloadBytes = context.Response.ContentLength >= 0 ? reader.ReadBytes((int)context.Response.ContentLength) : ReadToEnd(responseStream);
                 resultArgs.DataPayload = resultPayloadBytes;
               }
             }
@@ -435,6 +431,7 @@ namespace IonApi
           if ( context.AuthRequired && !context.DigestRetried && TryCacheDigestChallenge(context.Uri, context.Response) )
           {
             context.DigestRetried = true;
+            context.Response.Close();
             context.Request = CreateIonApiRequest(context.Uri, context.Method, context.ContentType, context.AuthRequired, context.Timeout);
             WriteIonApiRequestPayload(context.Request, context.Uri, context.ContentType, context.Payload);
             context.Request.BeginGetResponse(new AsyncCallback(OnSendIonApiCommandCompleted), context);
@@ -447,6 +444,7 @@ namespace IonApi
           status = IonApiCallStatus.Cancelled;
         else
           status = IonApiCallStatus.Error;
+        context.Response?.Close();
       }
       catch
       {
@@ -547,6 +545,7 @@ namespace IonApi
           if (context.AuthRequired && !context.DigestRetried && TryCacheDigestChallenge(context.Uri, context.Response))
           {
             context.DigestRetried = true;
+            context.Response.Close();
             context.Request = CreateIonApiRequest(context.Uri, context.Method, context.ContentType, context.AuthRequired, context.Timeout);
             WriteIonApiRequestPayload(context.Request, context.Uri, context.ContentType, context.Payload);
             context.Request.BeginGetResponse(new AsyncCallback(OnSendIonApiCommandGetMultipartCompleted), context);
@@ -559,6 +558,7 @@ namespace IonApi
           status = IonApiCallStatus.Cancelled;
         else
           status = IonApiCallStatus.Error;
+        context.Response?.Close();
       }
 
       try
@@ -649,6 +649,7 @@ namespace IonApi
       }
       catch (Exception)
       {
+        request.Abort();
         try
         {
           context?.Callback(IonApiCallStatus.Error, null);
@@ -704,6 +705,7 @@ namespace IonApi
           if ( context.AuthRequired && !context.DigestRetried && TryCacheDigestChallenge(context.Uri, context.Response) )
           {
             context.DigestRetried = true;
+            context.Response.Close();
             context.Request = CreateIonApiRequest(context.Uri, context.Method, context.ContentType, context.AuthRequired, context.Timeout, context.AdditionalHeaders);
             context.Request.BeginGetRequestStream(new AsyncCallback(OnSendIonApiCommandUploadFileCompleted), context);
             return;
@@ -715,6 +717,7 @@ namespace IonApi
           status = IonApiCallStatus.Cancelled;
         else
           status = IonApiCallStatus.Error;
+        context.Response?.Close();
       }
       catch
       {
@@ -737,6 +740,8 @@ namespace IonApi
       httpRequest.Method = method;
       httpRequest.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
       httpRequest.Timeout = (timeout == IONAPI_USEDEFAULTTIMEOUT) ? this.Timeout : timeout;
+      // The station's own certificate is accepted for this request only, not for the whole process.
+      httpRequest.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => {return true; };
 
       if ( contentType != null )
         httpRequest.ContentType = contentType;
@@ -759,6 +764,15 @@ namespace IonApi
       }
 
       return httpRequest;
+    }
+
+    private static byte[] ReadToEnd(Stream stream)
+    {
+      using (var memory = new MemoryStream())
+      {
+        stream.CopyTo(memory);
+        return memory.ToArray();
+      }
     }
 
     private void WriteIonApiRequestPayload(HttpWebRequest request, Uri uri, string contentType, object payload)
@@ -1180,7 +1194,8 @@ namespace IonApi
       foreach (IonApiAttribute param in _params)
       {
         if (param != null && param.Name != null)
-          m_IonAttributes[param.Name] = param;
+          lock (this.m_LockObject)
+            m_IonAttributes[param.Name] = param;
       }
 
       var _subparams = from attribute in xdoc.Descendants("attribute")
@@ -1198,7 +1213,8 @@ namespace IonApi
       foreach (IonApiAttribute param in _subparams)
       {
         if (param != null && param.Name != null)
-          m_IonAttributes[param.Name] = param;
+          lock (this.m_LockObject)
+            m_IonAttributes[param.Name] = param;
       }
     }
     public IonApiCallStatus SetParams(string paramFilter, int timeout = 0)
@@ -1813,11 +1829,11 @@ namespace IonApi
 
       XDocument requestContent = new XDocument(
               new XElement("security.ion",
-                  new XElement("users"),
-                  new XElement("user",
-                      new XAttribute("name", userName),
-                      new XAttribute("password", password),
-                      new XAttribute("role", role.ToString()))
+                  new XElement("users",
+                      new XElement("user",
+                          new XAttribute("name", userName),
+                          new XAttribute("password", password),
+                          new XAttribute("role", role.ToString())))
               )
           );
 

@@ -86,9 +86,9 @@ namespace IonApi
         }
 
         /// <summary>
-        /// First child of the first child of ionrsp; First throws if ionrsp has no descendants.
+        /// First child of the first child of ionrsp; null if either has none.
         /// </summary>
-        public XElement XmlDataPayload => m_XDocument?.Element("ionrsp")?.Descendants()?.First()?.Descendants()?.First();
+        public XElement XmlDataPayload => m_XDocument?.Element("ionrsp")?.Descendants()?.FirstOrDefault()?.Descendants()?.FirstOrDefault();
 
         public byte[] DataPayload { get; set; }
 

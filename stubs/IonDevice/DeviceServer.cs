@@ -223,10 +223,13 @@ namespace IonDevice
             var head = new StringBuilder($"HTTP/1.1 {response.Status}\r\n");
             foreach (string name in response.Headers.AllKeys)
                 head.Append($"{name}: {response.Headers[name]}\r\n");
-            head.Append($"Content-Length: {response.Body.Length}\r\n\r\n");
+            bool chunked = response.Headers["Transfer-Encoding"] == "chunked";
+            head.Append(chunked ? $"\r\n{response.Body.Length:X}\r\n" : $"Content-Length: {response.Body.Length}\r\n\r\n");
             byte[] headBytes = Encoding.ASCII.GetBytes(head.ToString());
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(response.Body, 0, response.Body.Length);
+            if (chunked)
+                stream.Write(Encoding.ASCII.GetBytes("\r\n0\r\n\r\n"), 0, 7);
             return true;
         }
 
@@ -283,6 +286,8 @@ namespace IonDevice
                 case "sysinfo":
                     string sysInfo = string.Join("\r\n", Parameters.Select("system.,displayoutput").Select((p) => p.FullName + "=" + p.Value));
                     response.Headers["Content-Disposition"] = $"attachment; filename=sysinfo_{Parameters["system.serialnum"]}.txt";
+                    // Written as it is gathered, so it is sent in chunks with no Content-Length.
+                    response.Headers["Transfer-Encoding"] = "chunked";
                     response.Set("application/octet-stream", Encoding.UTF8.GetBytes(sysInfo));
                     return null;
 
@@ -311,7 +316,7 @@ namespace IonDevice
                     return Ok(new XElement(module, new XElement("user", new XAttribute("name", user.Name), new XAttribute("role", user.Role))));
 
                 case "adduser":
-                    XElement newUser = XElement.Parse(Encoding.UTF8.GetString(body)).Descendants("user").FirstOrDefault();
+                    XElement newUser = XElement.Parse(Encoding.UTF8.GetString(body)).Element("users")?.Element("user");
                     string role = s_Roles.FirstOrDefault((r) => string.Equals(r, (string)newUser?.Attribute("role"), StringComparison.OrdinalIgnoreCase));
                     lock (m_Lock)
                     {
@@ -323,7 +328,7 @@ namespace IonDevice
                     break;
 
                 case "removeuser":
-                    string removedName = (string)XElement.Parse(Encoding.UTF8.GetString(body)).Descendants("user").FirstOrDefault()?.Attribute("name");
+                    string removedName = (string)XElement.Parse(Encoding.UTF8.GetString(body)).Element("users")?.Element("user")?.Attribute("name");
                     lock (m_Lock)
                         if (m_Users.RemoveAll((u) => u.Name == removedName) == 0)
                             return Fail(3, "unknown user");

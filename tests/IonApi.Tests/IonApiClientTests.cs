@@ -29,6 +29,7 @@ namespace IonApi.Tests
 
                 client.RegisterAttribute("local.note", "local", "kept");
                 Assert.Equal("kept", client["local.note"]);
+                Assert.Null(client.AttributePossibleValues("local.note"));
 
                 var completion = new TaskCompletionSource<IonApiCallStatus>();
                 client.ParamListAsyncComplete += (status) => completion.SetResult(status);
@@ -344,6 +345,7 @@ namespace IonApi.Tests
         public void AnAddressWithNoDeviceIsNotReachable()
         {
             var client = new IonApiClient(IonApiProtocol.HTTP, IPAddress.Loopback, (ushort)TestDevice.FreePort(), "admin", "admin", null, 3000);
+            Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
             Assert.Equal(IonApiCallStatus.NotReachable, client.ParamList("*"));
             Assert.Equal(IonApiCallStatus.NotReachable, client.Echo("x").Status);
             var completion = new TaskCompletionSource<IonApiCallStatus>();
@@ -366,6 +368,7 @@ namespace IonApi.Tests
             Assert.Equal(IonResponseState.Fail, args.ResponseState.ResponseState);
             args.XmlPayload = "<ionrsp stat=\"fail\"><err code=\"12\"/></ionrsp>";
             Assert.Equal(12, args.ResponseState.ErrorCode);
+            Assert.Null(args.XmlDataPayload);
         }
     }
 }
