@@ -243,12 +243,12 @@ namespace IonSdsPlugin.Admin
                         ConfigureDeviceDefaults(client);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Reached by exceptions from Parse or ConfigureDeviceDefaults.
                     // RefreshDeviceInfo catches its own exceptions. The panel keeps the values
                     // already filled in.
-                    VideoOS.Platform.EnvironmentManager.Instance.Log(false, IonSdsPluginDefinition.IonSdsPluginName, "");
+                    VideoOS.Platform.EnvironmentManager.Instance.Log(true, IonSdsPluginDefinition.IonSdsPluginName, "FillContent - " + ex.Message);
                 }
             }
         }
