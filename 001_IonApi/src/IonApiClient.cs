@@ -141,14 +141,17 @@ namespace IonApi
     }
     public List<string> AttributePossibleValues(string name)
     {
-      if (this.m_IonAttributes.ContainsKey(name) && this.m_IonAttributes[name].PossibleVals != null)
+      lock (this.m_LockObject)
       {
-        string sep = ",";
-        if (!string.IsNullOrEmpty(this.m_IonAttributes[name].PossibleValSeparator))
-          sep = this.m_IonAttributes[name].PossibleValSeparator;
-        return new List<string>(this.m_IonAttributes[name].PossibleVals.Split(sep.ToCharArray()));
+        if (this.m_IonAttributes.ContainsKey(name) && this.m_IonAttributes[name].PossibleVals != null)
+        {
+          string sep = ",";
+          if (!string.IsNullOrEmpty(this.m_IonAttributes[name].PossibleValSeparator))
+            sep = this.m_IonAttributes[name].PossibleValSeparator;
+          return new List<string>(this.m_IonAttributes[name].PossibleVals.Split(sep.ToCharArray()));
+        }
+        return null;
       }
-      return null;
     }
     public void RegisterAttribute(string name, string componentName, string value)
     {
