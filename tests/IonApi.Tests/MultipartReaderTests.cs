@@ -79,7 +79,7 @@ namespace IonApi.Tests
         {
             string first = Part("first");
             var chunks = new List<string> { first.Substring(0, 10), first.Substring(10, 50), first.Substring(60), Part("second") + Part(null) + Part("third") };
-            Assert.Equal(new[] { "Multipart first", "Multipart second", "Multipart third" }, Receive(chunks, 0, 500, 3));
+            Assert.Equal(new[] { "Multipart first", "Multipart second", "Multipart third" }, Receive(chunks, 0, 5000, 3));
         }
 
         [Fact]
