@@ -206,7 +206,7 @@ namespace IonApi
     {
       IonApiCallStatus result = IonApiCallStatus.Invalid;
 
-      string httpMethod = (int)method == (int)IonApiHttpMethod.Get ? "GET" : "POST";
+      string httpMethod = method == IonApiHttpMethod.Get ? "GET" : "POST";
       if (uri == null || string.IsNullOrEmpty(uri.ToString()))
         throw new ArgumentException("Uri cannot be empty or null.");
       if (authRequired)
@@ -349,7 +349,7 @@ namespace IonApi
       {
         Response = null,
         Callback = callback,
-        Method = (int)method == (int)IonApiHttpMethod.Get ? "GET" : "POST",
+        Method = method == IonApiHttpMethod.Get ? "GET" : "POST",
         Uri = uri,
         ContentType = contentType,
         Payload = payload,
@@ -2224,7 +2224,7 @@ namespace IonApi
       if (!File.Exists(filePath))
         throw new FileNotFoundException();
 
-      Uri uri = uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Action, "updatefirmware");
+      Uri uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Action, "updatefirmware");
       SendIonApiCommandUploadFile(uri, true, 120000, new List<string> { filePath }, null, UpdateFirmwareResult);
     }
 
