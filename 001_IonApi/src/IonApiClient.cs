@@ -1118,16 +1118,16 @@ namespace IonApi
 
     private static string FromXml(string s)
     {
-      string _string = s;
-      if (!string.IsNullOrEmpty(_string))
+      string text = s;
+      if (!string.IsNullOrEmpty(text))
       {
-        _string = _string.Replace("&apos;", "'");
-        _string = _string.Replace("&quot;", "\"");
-        _string = _string.Replace("&gt;", ">");
-        _string = _string.Replace("&lt;", "<");
-        _string = _string.Replace("&amp;", "&");
+        text = text.Replace("&apos;", "'");
+        text = text.Replace("&quot;", "\"");
+        text = text.Replace("&gt;", ">");
+        text = text.Replace("&lt;", "<");
+        text = text.Replace("&amp;", "&");
       }
-      return _string;
+      return text;
     }
 
     private sealed class IonApiDigestChallenge
@@ -1181,39 +1181,39 @@ namespace IonApi
     private void ParseParamListResult(string payload)
     {
       var xdoc = XDocument.Parse(payload);
-      var _params = from attribute in xdoc.Descendants("attribute")
-                    where (attribute.Parent.Parent.Name == "component" & attribute.Parent.Parent.Parent.Name != "component")
-                    select new IonApiAttribute
-                    {
-                      ComponentName = attribute.Parent.Parent.Attribute("name").Value,
-                      Name = attribute.Parent.Parent.Attribute("name").Value + "." + attribute.Attribute("name").Value,
-                      Value = IonApiClient.FromXml(attribute.Value),
-                      PossibleVals = (string)attribute.Attribute("possiblevalues"),
-                      PossibleValSeparator = (string)attribute.Attribute("possiblevalueseparator"),
-                      MeasuringUnit = (string)attribute.Attribute("measuringunit"),
-                      FromServer = true
-                    };
+      var componentParams = from attribute in xdoc.Descendants("attribute")
+                            where (attribute.Parent.Parent.Name == "component" & attribute.Parent.Parent.Parent.Name != "component")
+                            select new IonApiAttribute
+                            {
+                              ComponentName = attribute.Parent.Parent.Attribute("name").Value,
+                              Name = attribute.Parent.Parent.Attribute("name").Value + "." + attribute.Attribute("name").Value,
+                              Value = IonApiClient.FromXml(attribute.Value),
+                              PossibleVals = (string)attribute.Attribute("possiblevalues"),
+                              PossibleValSeparator = (string)attribute.Attribute("possiblevalueseparator"),
+                              MeasuringUnit = (string)attribute.Attribute("measuringunit"),
+                              FromServer = true
+                            };
 
-      foreach (IonApiAttribute param in _params)
+      foreach (IonApiAttribute param in componentParams)
       {
         if (param != null && param.Name != null)
           lock (this.m_LockObject)
             m_IonAttributes[param.Name] = param;
       }
 
-      var _subparams = from attribute in xdoc.Descendants("attribute")
-                       where (attribute.Parent.Parent.Name == "component" & attribute.Parent.Parent.Parent.Name == "component")
-                       select new IonApiAttribute
-                       {
-                         ComponentName = attribute.Parent.Parent.Parent.Attribute("name").Value + "." + attribute.Parent.Parent.Attribute("name").Value,
-                         Name = attribute.Parent.Parent.Parent.Attribute("name").Value + "." + attribute.Parent.Parent.Attribute("name").Value + "." + attribute.Attribute("name").Value,
-                         Value = IonApiClient.FromXml(attribute.Value),
-                         PossibleVals = (string)attribute.Attribute("possiblevalues"),
-                         PossibleValSeparator = (string)attribute.Attribute("possiblevalueseparator"),
-                         MeasuringUnit = (string)attribute.Attribute("measuringunit"),
-                         FromServer = true
-                       };
-      foreach (IonApiAttribute param in _subparams)
+      var subcomponentParams = from attribute in xdoc.Descendants("attribute")
+                               where (attribute.Parent.Parent.Name == "component" & attribute.Parent.Parent.Parent.Name == "component")
+                               select new IonApiAttribute
+                               {
+                                 ComponentName = attribute.Parent.Parent.Parent.Attribute("name").Value + "." + attribute.Parent.Parent.Attribute("name").Value,
+                                 Name = attribute.Parent.Parent.Parent.Attribute("name").Value + "." + attribute.Parent.Parent.Attribute("name").Value + "." + attribute.Attribute("name").Value,
+                                 Value = IonApiClient.FromXml(attribute.Value),
+                                 PossibleVals = (string)attribute.Attribute("possiblevalues"),
+                                 PossibleValSeparator = (string)attribute.Attribute("possiblevalueseparator"),
+                                 MeasuringUnit = (string)attribute.Attribute("measuringunit"),
+                                 FromServer = true
+                               };
+      foreach (IonApiAttribute param in subcomponentParams)
       {
         if (param != null && param.Name != null)
           lock (this.m_LockObject)
@@ -1869,11 +1869,11 @@ namespace IonApi
     /// <summary>
     /// Removes the given username from TSM1000 IONAPI.
     /// </summary>
-    /// <param name="userToRermove">The IonApiUser which needed to be removed from device.</param>
+    /// <param name="userToRemove">The IonApiUser which needed to be removed from device.</param>
     /// <param name="timeout">Used to set the timeout for operation in millisecond.</param>
     /// <returns></returns>
     /// <remarks></remarks>
-    public IonApiCallStatus RemoveUser(string userToRermove, int timeout = 0)
+    public IonApiCallStatus RemoveUser(string userToRemove, int timeout = 0)
     {
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("security.ion", IonApiRequestType.Action, "removeuser");
@@ -1882,7 +1882,7 @@ namespace IonApi
                 new XElement("security.ion",
                     new XElement("users",
                         new XElement("user",
-                            new XAttribute("name", userToRermove))
+                            new XAttribute("name", userToRemove))
                     )));
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, "text/xml", requestContent.ToString(), true, timeout, out args);
     }
@@ -2063,12 +2063,12 @@ namespace IonApi
     {
       if (callStatus == IonApiCallStatus.Multipart && bytePart != null)
       {
-        var _stringPart = Encoding.UTF8.GetString(bytePart, 0, bytePart.Length);
-        int _start_index = _stringPart.IndexOf("<?xml"); //always first
-        int _stop_index = _stringPart.IndexOf("</ionrsp>"); //always last
-        if (_start_index != -1 && _stop_index != -1)
+        var stringPart = Encoding.UTF8.GetString(bytePart, 0, bytePart.Length);
+        int startIndex = stringPart.IndexOf("<?xml"); //always first
+        int stopIndex = stringPart.IndexOf("</ionrsp>"); //always last
+        if (startIndex != -1 && stopIndex != -1)
         {
-          var xmlPayload = _stringPart.Substring(_start_index, (_stop_index - _start_index) + 9); //9 is lenght of ionrsp
+          var xmlPayload = stringPart.Substring(startIndex, (stopIndex - startIndex) + 9); //9 is lenght of ionrsp
           XDocument xdoc = XDocument.Parse(xmlPayload);
 
           var events = from entry in xdoc.Descendants("event")

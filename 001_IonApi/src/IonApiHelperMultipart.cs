@@ -18,11 +18,11 @@ namespace IonApi
         private int m_KeepAliveTimeout;
         private Timer m_KeepAliveTimer;
 
-        public IonApiHelperMultipart(int HeartbeatMs)
+        public IonApiHelperMultipart(int heartbeatMs)
         {
             // The timeout is twice the heartbeat, so one late heartbeat alone does not trip it; a
             // heartbeat of zero or less turns the timer off.
-            m_KeepAliveTimeout = 2 * HeartbeatMs;
+            m_KeepAliveTimeout = 2 * heartbeatMs;
         }
 
         public void ReadParts(IonApiMultipartCallbackContext callbackContext, string boundary, bool useContentLen)
