@@ -1143,7 +1143,7 @@ namespace IonApi
 
     #region "ionapi functions"
 
-    public IonApiCallStatus ParamList(string paramFilter, int timeout = 0)
+    public IonApiCallStatus ParamList(string paramFilter, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
 
@@ -1157,7 +1157,7 @@ namespace IonApi
       return result;
     }
     public event ParamListResultDelegate ParamListAsyncComplete;
-    public void ParamListAsync(string paramFilter, int timeout = 0)
+    public void ParamListAsync(string paramFilter, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var uri = BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Select, "paramlist", "&params=" + paramFilter);
 
@@ -1220,7 +1220,7 @@ namespace IonApi
             m_IonAttributes[param.Name] = param;
       }
     }
-    public IonApiCallStatus SetParams(string paramFilter, int timeout = 0)
+    public IonApiCallStatus SetParams(string paramFilter, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       string payload = SerializeParamList(paramFilter);
       string contentType = "text/xml";
@@ -1232,7 +1232,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, contentType, payload, true, timeout, out args);
     }
     public event SetParamsResultDelegate SetParamsAsyncComplete;
-    public void SetParamsAsync(string paramFilter, int timeout = 0)
+    public void SetParamsAsync(string paramFilter, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       string payload = SerializeParamList(paramFilter);
       string contentType = "text/xml";
@@ -1309,7 +1309,7 @@ namespace IonApi
       return payloadDocument.ToString();
     }
 
-    public IonApiCallStatus SaveParams(int timeout = 0)
+    public IonApiCallStatus SaveParams(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = this.BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Action, "saveparams");
@@ -1318,7 +1318,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, null, null, true, timeout, out args);
     }
     public event SaveParamsResultDelegate SaveParamsAsyncComplete;
-    public void SaveParamsAsync(int timeout = 0)
+    public void SaveParamsAsync(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var uri = this.BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Action, "saveparams");
 
@@ -1337,7 +1337,7 @@ namespace IonApi
         }
     }
 
-    public IonApiCallStatus ReloadParams(int timeout = 0)
+    public IonApiCallStatus ReloadParams(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = this.BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Action, "reloadparams");
@@ -1346,7 +1346,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, null, null, true, timeout, out args);
     }
     public event ReloadParamsResultDelegate ReloadParamsAsyncComplete;
-    public void ReloadParamsAsync(int timeout = 0)
+    public void ReloadParamsAsync(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var uri = BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Action, "reloadparams");
 
@@ -1365,7 +1365,7 @@ namespace IonApi
         }
     }
 
-    public IonApiCallStatus ResetParams(bool applyToNetwork, int timeout = 0)
+    public IonApiCallStatus ResetParams(bool applyToNetwork, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       string requestArgs = "&applytonetwork=" + applyToNetwork.ToString().ToLower();
       IonApiResultArgs args = null;
@@ -1375,7 +1375,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, null, null, true, timeout, out args);
     }
     public event ResetParamsResultDelegate ResetParamsAsyncComplete;
-    public void ResetParamsAsync(bool applyToNetwork, int timeout = 0)
+    public void ResetParamsAsync(bool applyToNetwork, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       string requestArgs = "&applytonetwork=" + applyToNetwork.ToString().ToLower();
       var uri = BuildIonApiRequestUri("configuration.ion", IonApiRequestType.Action, "resetparams", requestArgs);
@@ -1676,7 +1676,7 @@ namespace IonApi
     #endregion
     #region "mediaio functions"
 
-    public IonApiCallStatus GetDisplayOutputSnapshot(string output, out byte[] buffer, int timeout = 0)
+    public IonApiCallStatus GetDisplayOutputSnapshot(string output, out byte[] buffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = $"&output={output}";
       IonApiResultArgs args = null;
@@ -1691,7 +1691,7 @@ namespace IonApi
     public delegate void GetDisplayOutputSnapshotResultDelegate(IonApiCallStatus callStatus, byte[] buffer);
     public event GetDisplayOutputSnapshotResultDelegate GetDisplayOutputSnapshotAsyncComplete;
 
-    public void GetDisplayOutputSnapshotAsync(string output, int timeout = 0)
+    public void GetDisplayOutputSnapshotAsync(string output, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = $"&output={output}";
       var uri = BuildIonApiRequestUri("media.ion", IonApiRequestType.Select, "getdisplayoutputsnapshot", requestArgs);
@@ -1712,7 +1712,7 @@ namespace IonApi
         }
     }
 
-    public IonApiCallStatus SetDisplayOutputSnapshot(string output, byte[] imgBuffer, int timeout = 0)
+    public IonApiCallStatus SetDisplayOutputSnapshot(string output, byte[] imgBuffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = $"&output={output}";
       string contentType = "image/jpeg";
@@ -1727,7 +1727,7 @@ namespace IonApi
     public delegate void SetDisplayOutputSnapshotResultDelegate(IonApiCallStatus callStatus);
     public event SetDisplayOutputSnapshotResultDelegate SetDisplayOutputSnapshotAsyncComplete;
 
-    public void SetDisplayOutputSnapshotAsync(string output, byte[] imgBuffer, int timeout = 0)
+    public void SetDisplayOutputSnapshotAsync(string output, byte[] imgBuffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = $"&output={output}";
       string contentType = "image/jpeg";
@@ -1749,7 +1749,7 @@ namespace IonApi
         }
     }
 
-    public IonApiCallStatus GetSelectedTileSnapshot(out byte[] buffer, int timeout = 0)
+    public IonApiCallStatus GetSelectedTileSnapshot(out byte[] buffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = string.Empty;
 
@@ -1765,7 +1765,7 @@ namespace IonApi
     public delegate void GetSelectedTileSnapshotResultDelegate(IonApiCallStatus callStatus, byte[] buffer);
     public event GetSelectedTileSnapshotResultDelegate GetSelectedTileSnapshotAsyncComplete;
 
-    public void GetSelectedTileSnapshotAsync(int timeout = 0)
+    public void GetSelectedTileSnapshotAsync(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = string.Empty;
       var uri = BuildIonApiRequestUri("media.ion", IonApiRequestType.Select, "getselectedtilesnapshot", requestArgs);
@@ -1786,7 +1786,7 @@ namespace IonApi
         }
     }
 
-    public IonApiCallStatus SetSelectedTileSnapshot(byte[] imgBuffer, int timeout = 0)
+    public IonApiCallStatus SetSelectedTileSnapshot(byte[] imgBuffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = string.Empty;
       string contentType = "image/jpeg";
@@ -1801,7 +1801,7 @@ namespace IonApi
     public delegate void SetSelectedTileSnapshotResultDelegate(IonApiCallStatus callStatus);
     public event SetSelectedTileSnapshotResultDelegate SetSelectedTileSnapshotAsyncComplete;
 
-    public void SetSelectedTileSnapshotAsync(byte[] imgBuffer, int timeout = 0)
+    public void SetSelectedTileSnapshotAsync(byte[] imgBuffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = string.Empty;
       string contentType = "image/jpeg";
@@ -1825,7 +1825,7 @@ namespace IonApi
     #endregion
     #region "security functions"
 
-    public IonApiCallStatus AddUser(string userName, string password, UserRole role, int timeout = 0)
+    public IonApiCallStatus AddUser(string userName, string password, UserRole role, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("security.ion", IonApiRequestType.Action, "adduser");
@@ -1843,7 +1843,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, "text/xml", requestContent.ToString(), true, timeout, out args);
     }
 
-    public IonApiCallStatus CurrentUser(out IonApiUser outUser, int timeout = 0)
+    public IonApiCallStatus CurrentUser(out IonApiUser outUser, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("security.ion", IonApiRequestType.Action, "currentuser");
@@ -1873,7 +1873,7 @@ namespace IonApi
     /// <param name="timeout">Used to set the timeout for operation in millisecond.</param>
     /// <returns></returns>
     /// <remarks></remarks>
-    public IonApiCallStatus RemoveUser(string userToRemove, int timeout = 0)
+    public IonApiCallStatus RemoveUser(string userToRemove, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("security.ion", IonApiRequestType.Action, "removeuser");
@@ -1887,7 +1887,7 @@ namespace IonApi
       return SendIonApiCommand(IonApiHttpMethod.Post, uri, "text/xml", requestContent.ToString(), true, timeout, out args);
     }
 
-    public IonApiCallStatus Users(out List<IonApiUser> resultOutput, int timeout = 0)
+    public IonApiCallStatus Users(out List<IonApiUser> resultOutput, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("security.ion", IonApiRequestType.Action, "users");
@@ -1955,7 +1955,7 @@ namespace IonApi
     #endregion
     #region "system functions"
 
-    public IonApiCallStatus SysInfo(out string filename, out byte[] buffer, int timeout = 0)
+    public IonApiCallStatus SysInfo(out string filename, out byte[] buffer, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = "&source=0:0";
 
@@ -1972,7 +1972,7 @@ namespace IonApi
     public delegate void SysInfoResultDelegate(IonApiCallStatus callStatus, string filename, byte[] buffer);
     public event SysInfoResultDelegate SysInfoAsyncComplete;
 
-    public void SysInfoAsync(int timeout = 0)
+    public void SysInfoAsync(int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = "&source=0:0";
       var uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Select, "sysinfo", requestArgs);
@@ -2011,7 +2011,7 @@ namespace IonApi
     /// <param name="heartbeat"></param>
     /// <param name="timeout"></param>
     /// <remarks></remarks>
-    public void Events(List<string> events, int heartbeat, int timeout = 0)
+    public void Events(List<string> events, int heartbeat, int timeout = IONAPI_USEDEFAULTTIMEOUT)
     {
       var requestArgs = new StringBuilder();
 
@@ -2126,7 +2126,7 @@ namespace IonApi
       IonApiResultArgs args = null;
       var uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Select, "echo", requestArgs);
 
-      var result = SendIonApiCommand(IonApiHttpMethod.Get, uri, null, null, true, 0, out args);
+      var result = SendIonApiCommand(IonApiHttpMethod.Get, uri, null, null, true, IONAPI_USEDEFAULTTIMEOUT, out args);
       output = null;
       if (result == IonApiCallStatus.Completed && args != null && !string.IsNullOrEmpty(args.XmlPayload))
       {
@@ -2145,7 +2145,7 @@ namespace IonApi
         string requestArgs = "&text=" + text;
 
         result.Uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Select, "echo", requestArgs);
-        result.Status = SendIonApiCommand(IonApiHttpMethod.Get, result.Uri, null, null, true, 0, out args);
+        result.Status = SendIonApiCommand(IonApiHttpMethod.Get, result.Uri, null, null, true, IONAPI_USEDEFAULTTIMEOUT, out args);
         if (result.Status == IonApiCallStatus.Completed)
         {
           result.ResultArgs = args;
@@ -2172,7 +2172,7 @@ namespace IonApi
         IonApiResultArgs args = null;
 
         result.Uri = BuildIonApiRequestUri("system.ion", IonApiRequestType.Select, "healthstatus");
-        result.Status = SendIonApiCommand(IonApiHttpMethod.Get, result.Uri, null, null, true, 0, out args);
+        result.Status = SendIonApiCommand(IonApiHttpMethod.Get, result.Uri, null, null, true, IONAPI_USEDEFAULTTIMEOUT, out args);
         if (result.Status == IonApiCallStatus.Completed)
           result.ResultArgs = args;
       }
