@@ -170,7 +170,7 @@ namespace IonSdsPlugin.Admin
             this.modeComboBox.Name = "modeComboBox";
             this.modeComboBox.Size = new System.Drawing.Size(175, 21);
             this.modeComboBox.TabIndex = 4;
-            this.modeComboBox.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.modeComboBox.SelectedIndexChanged += new System.EventHandler(this.modeComboBox_SelectedIndexChanged);
             // 
             // optionsBox
             // 

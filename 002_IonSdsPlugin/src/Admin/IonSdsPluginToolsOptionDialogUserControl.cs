@@ -103,7 +103,7 @@ namespace IonSdsPlugin.Admin
         }
 
         //Indexchange handler
-        private void comboBox1_SelectedIndexChanged(object sender, System.EventArgs e)
+        private void modeComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             //if the selected index is onvif bridge, show the onvif bridge gui
             if (modeComboBox.SelectedItem.ToString() == "Milestone Open Network Bridge")

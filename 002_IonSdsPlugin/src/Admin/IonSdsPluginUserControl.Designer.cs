@@ -373,7 +373,7 @@ namespace IonSdsPlugin.Admin
             this.checkUseDefaultBridgeCred.TabIndex = 15;
             this.checkUseDefaultBridgeCred.Text = "Use Default Bridge Credentials";
             this.checkUseDefaultBridgeCred.UseVisualStyleBackColor = true;
-            this.checkUseDefaultBridgeCred.CheckedChanged += new System.EventHandler(this.OnUseDefaultBridgeCheckeedChanged);
+            this.checkUseDefaultBridgeCred.CheckedChanged += new System.EventHandler(this.OnUseDefaultBridgeCheckedChanged);
             // 
             // textBridgePassword
             // 

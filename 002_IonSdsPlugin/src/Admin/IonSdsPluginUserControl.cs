@@ -133,7 +133,7 @@ namespace IonSdsPlugin.Admin
             }
         }
 
-        private void OnUseDefaultBridgeCheckeedChanged(object sender, EventArgs e)
+        private void OnUseDefaultBridgeCheckedChanged(object sender, EventArgs e)
         {
             // The bridge credential fields are editable only while the default-credentials box is
             // unchecked.
