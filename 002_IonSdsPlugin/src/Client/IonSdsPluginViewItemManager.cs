@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
 
@@ -16,7 +15,6 @@ namespace IonSdsPlugin.Client
         private Guid _someId;
         private List<Item> _configItems;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void PropertiesLoaded()
         {
             // this function is called after all properties is loaded, and allows custom actions
@@ -32,13 +30,11 @@ namespace IonSdsPlugin.Client
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ViewItemWpfUserControl GenerateViewItemWpfUserControl()
         {
             return new IonSdsPluginViewItemWpfUserControl(this);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override PropertiesWpfUserControl GeneratePropertiesWpfUserControl()
         {
             return new IonSdsPluginPropertiesWpfUserControl(this);
@@ -46,15 +42,12 @@ namespace IonSdsPlugin.Client
 
         public List<Item> ConfigItems
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => _configItems;
         }
 
         public Guid SomeId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => _someId;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _someId = value;
@@ -83,9 +76,7 @@ namespace IonSdsPlugin.Client
         /// </summary>
         public string SomeName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
     }

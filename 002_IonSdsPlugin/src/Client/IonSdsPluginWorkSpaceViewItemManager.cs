@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
 
@@ -9,7 +8,6 @@ namespace IonSdsPlugin.Client
     /// </summary>
     public class IonSdsPluginWorkSpaceViewItemManager : ViewItemManager
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ViewItemWpfUserControl GenerateViewItemWpfUserControl()
         {
             // A new control is built on each call, and it receives no reference to this manager.
