@@ -6,7 +6,7 @@ using VideoOS.Platform.Client;
 namespace IonSdsPlugin.Client
 {
     /// <summary>
-    /// Lists the SDS items and sets the view item's SomeId from the choice.
+    /// Lists the SDS items and sets the view item's SdsId from the choice.
     /// </summary>
     public partial class IonSdsPluginPropertiesWpfUserControl : PropertiesWpfUserControl
     {
@@ -21,14 +21,14 @@ namespace IonSdsPlugin.Client
         public override void Init()
         {
             comboItems.ItemsSource = _viewItemManager.ConfigItems;
-            comboItems.SelectedItem = _viewItemManager.ConfigItems?.FirstOrDefault((item) => item.FQID.ObjectId == _viewItemManager.SomeId);
+            comboItems.SelectedItem = _viewItemManager.ConfigItems?.FirstOrDefault((item) => item.FQID.ObjectId == _viewItemManager.SdsId);
         }
 
         private void comboItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (comboItems.SelectedItem is Item item)
             {
-                _viewItemManager.SomeId = item.FQID.ObjectId;
+                _viewItemManager.SdsId = item.FQID.ObjectId;
             }
         }
     }

@@ -10,23 +10,24 @@ namespace IonSdsPlugin.Client
     /// </summary>
     public class IonSdsPluginViewItemManager : ViewItemManager
     {
-        private const string SomeIdPropertyKey = "SomeIdPropertyKey";
+        // The stored key keeps its text, so view items saved under it still load.
+        private const string SdsIdPropertyKey = "SomeIdPropertyKey";
 
-        private Guid _someId;
+        private Guid _sdsId;
         private List<Item> _configItems;
 
         public override void PropertiesLoaded()
         {
             // this function is called after all properties is loaded, and allows custom actions
-            string text = GetProperty(SomeIdPropertyKey);
-            // Loaded before SomeId is assigned, so that the setter can look up the name from these
+            string text = GetProperty(SdsIdPropertyKey);
+            // Loaded before SdsId is assigned, so that the setter can look up the name from these
             // items.
             _configItems = Configuration.Instance.GetItemConfigurations(IonSdsPluginDefinition.IonSdsPluginPluginId, null, IonSdsPluginDefinition.IonSdsPluginKind);
-            // With no stored id or no config items, SomeId stays Guid.Empty and SomeName stays
+            // With no stored id or no config items, SdsId stays Guid.Empty and SdsName stays
             // null. Malformed stored text makes the Guid constructor throw.
             if (text != null && _configItems != null)
             {
-                SomeId = new Guid(text);
+                SdsId = new Guid(text);
             }
         }
 
@@ -45,24 +46,24 @@ namespace IonSdsPlugin.Client
             get => _configItems;
         }
 
-        public Guid SomeId
+        public Guid SdsId
         {
-            get => _someId;
+            get => _sdsId;
             set
             {
-                _someId = value;
+                _sdsId = value;
                 // Stored as text, so PropertiesLoaded can parse it back with new Guid.
-                SetProperty(SomeIdPropertyKey, _someId.ToString());
+                SetProperty(SdsIdPropertyKey, _sdsId.ToString());
 
                 if (_configItems != null)
                 {
                     foreach (Item item in _configItems)
                     {
-                        // If nothing matches, SomeName keeps its previous value. If several items
+                        // If nothing matches, SdsName keeps its previous value. If several items
                         // match, the last one wins.
-                        if (item.FQID.ObjectId == _someId)
+                        if (item.FQID.ObjectId == _sdsId)
                         {
-                            this.SomeName = item.Name;
+                            this.SdsName = item.Name;
                         }
                     }
                 }
@@ -72,9 +73,9 @@ namespace IonSdsPlugin.Client
         }
 
         /// <summary>
-        /// Never saved. It is only rebuilt when SomeId is set.
+        /// Never saved. It is only rebuilt when SdsId is set.
         /// </summary>
-        public string SomeName
+        public string SdsName
         {
             get;
             set;

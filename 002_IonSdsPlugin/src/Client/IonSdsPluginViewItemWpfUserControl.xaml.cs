@@ -17,7 +17,7 @@ namespace IonSdsPlugin.Client
 
         public override void Init()
         {
-            textName.Text = _viewItemManager.SomeName ?? "No ALTETIX Secure Display Station selected";
+            textName.Text = _viewItemManager.SdsName ?? "No ALTETIX Secure Display Station selected";
         }
     }
 }
