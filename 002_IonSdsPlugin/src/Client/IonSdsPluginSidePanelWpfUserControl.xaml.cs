@@ -359,7 +359,7 @@ namespace IonSdsPlugin.Client
                         // Fetch workers are started for up to c_MaxBackgroundWorker stations,
                         // taken from the end of the list. With 25 stations, 10 start now and the
                         // other 15 are started one by one as workers complete.
-                        for (var i = 0; (m_SdsList.Count > 0) && (i < c_MaxBackgroundWorker); i++)
+                        for (var i = 0; i < c_MaxBackgroundWorker; i++)
                         {
                             if (m_SdsList.Count > 0)
                             {
