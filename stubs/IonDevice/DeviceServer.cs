@@ -229,7 +229,10 @@ namespace IonDevice
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(response.Body, 0, response.Body.Length);
             if (chunked)
-                stream.Write(Encoding.ASCII.GetBytes("\r\n0\r\n\r\n"), 0, 7);
+            {
+                byte[] lastChunk = Encoding.ASCII.GetBytes("\r\n0\r\n\r\n");
+                stream.Write(lastChunk, 0, lastChunk.Length);
+            }
             return true;
         }
 
